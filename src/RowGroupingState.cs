@@ -1,0 +1,10 @@
+namespace BelneLia.TorroRex.GridControls
+{
+    /// <summary>
+    /// None means the row is not grouped.
+    /// </summary>
+    public enum RowGroupingState
+    {
+        None, Collapsed, Expanded
+    }
+}
