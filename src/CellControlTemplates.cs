@@ -65,13 +65,13 @@ namespace BelneLia.TorroRex.GridControls
             {
                 return true;
             }
-            // This bool check only applies once UIType is Default, because the explicit CheckBox
+            // This bool check only applies once UIType is Unknown, because the explicit CheckBox
             // and ComboBox UI types have already returned above.
             if (cell.ValueType == typeof(bool)) // bool needs to be left here because it is it's own value type, but still needs to be called a CheckBox
             {
                 return false;
             }
-            // A Default-typed cell of any value type other than bool counts as a combo once it has
+            // An Unknown-typed cell of any value type other than bool counts as a combo once it has
             // an ItemsSource. This stays true even when FindTemplateForCellData would give it no
             // template.
             if (cell.ItemsSource == null)
@@ -130,7 +130,7 @@ namespace BelneLia.TorroRex.GridControls
                 return GetResolvedPlainTextTemplate(cell);
             }
 
-            if (cell.UIType == CellUIType.Default)
+            if (cell.UIType == CellUIType.Unknown)
             {
                 if (cell.ValueType == typeof(bool))
                 {
@@ -220,7 +220,7 @@ namespace BelneLia.TorroRex.GridControls
                 }
             }
 
-            // This is reached for Default cells whose value type is not bool, Int32, Double or
+            // This is reached for Unknown cells whose value type is not bool, Int32, Double or
             // String, and for any UIType not handled above. The caller assigns the null as the
             // template.
             return null;

@@ -863,7 +863,7 @@ namespace BelneLia.TorroRex.GridControls
             = EventManager.RegisterRoutedEvent("DataDeleting", RoutingStrategy.Bubble,
             typeof(EventHandler<GridControlDeleteEventArgs>), typeof(GridControl));
 
-        public event EventHandler<GridControlCopyEventArgs> DataDeleting
+        public event EventHandler<GridControlDeleteEventArgs> DataDeleting
         {
             add { AddHandler(DataDeletingEvent, value); }
             remove { RemoveHandler(DataDeletingEvent, value); }
@@ -2783,7 +2783,7 @@ namespace BelneLia.TorroRex.GridControls
 
             // CanExecute stays false when sorting is off or the column cannot sort. Ascending is
             // offered only when the column is not already sorted ascending.
-            if (grid.SortingMode != SortingMode.None && column != null && column.CanSorting)
+            if (grid.SortingMode != SortingMode.NotAllowed && column != null && column.CanSorting)
             {
                 ListSortDirection? direction = grid.SortingInfo.GetSortDirection(column);
                 if (direction == null || direction == ListSortDirection.Descending)
@@ -2813,7 +2813,7 @@ namespace BelneLia.TorroRex.GridControls
             DataColumn column = e.Parameter as DataColumn;
 
             // Descending is offered only when the column is not already sorted descending.
-            if (grid.SortingMode != SortingMode.None && column != null && column.CanSorting)
+            if (grid.SortingMode != SortingMode.NotAllowed && column != null && column.CanSorting)
             {
                 ListSortDirection? direction = grid.SortingInfo.GetSortDirection(column);
                 if (direction == null || direction == ListSortDirection.Ascending)
@@ -2836,7 +2836,7 @@ namespace BelneLia.TorroRex.GridControls
             GridControl grid = sender as GridControl;
             DataColumn column = e.Parameter as DataColumn;
 
-            if (grid.SortingMode != SortingMode.None && column != null && column.CanSorting)
+            if (grid.SortingMode != SortingMode.NotAllowed && column != null && column.CanSorting)
             {
                 e.CanExecute = grid.SortingInfo.GetSortDirection(column) != null &&
                     grid.OnCommandExecuting(RemoveSortingCommand);
@@ -2854,7 +2854,7 @@ namespace BelneLia.TorroRex.GridControls
         {
             GridControl grid = sender as GridControl;
 
-            if (grid.SortingMode != SortingMode.None)
+            if (grid.SortingMode != SortingMode.NotAllowed)
             {
                 // Offered only when at least one sort exists.
                 e.CanExecute = grid.SortingInfo.SortedItems.Count > 0 && grid.OnCommandExecuting(ClearSortingsCommand);

@@ -146,7 +146,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
             }
 
             // Sorting items appear only when the grid allows sorting and this column supports it.
-            if (gc.SortingMode != SortingMode.SuppressSorting && dataColumn.CanSorting)
+            if (gc.SortingMode != SortingMode.NotAllowed && dataColumn.CanSorting)
             {
                 if (args.DefaultContextMenu.Items.Count > 0)
                 {
@@ -249,7 +249,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 args.DefaultContextMenu.Items.Add(new System.Windows.Controls.Separator());
                 args.DefaultContextMenu.Items.Add(new System.Windows.Controls.MenuItem
                 {
-                    Header = (gc.FilterHeaderVisibility == FilterHeaderVisibility.Visible)
+                    Header = (gc.FilterHeaderVisibility == Visibility.Visible)
                         ? Resources.GridControl_ContextMenu_HideRecordFilterLine
                         : Resources.GridControl_ContextMenu_ShowRecordFilterLine,
                     Command = GridControl.FilterHeaderCommand,

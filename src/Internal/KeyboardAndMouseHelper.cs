@@ -116,14 +116,14 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
                 if (!isInEdit && cellControl.IsInEditMode)
                 {
-                    cellControl.EndEditModeIfPossible(isCommit: false);
+                    cellControl.EndEditModeIfPossible(commitChange: false);
                 }
             }
         }
 
         public static void DoMouseDoubleClick(GridControl gc, MouseButtonEventArgs e)
         {
-            if (gc.SortingMode != SortingMode.None)
+            if (gc.SortingMode != SortingMode.NotAllowed)
             {
                 // Change sort mode on header double click
                 var header = GridControlHelper.GetAncestor<DataColumnHeaderControl>(e.OriginalSource as DependencyObject, gc);

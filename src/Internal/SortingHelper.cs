@@ -83,7 +83,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     {
                         DataColumnSortingItem firstItem = SortingInfo.SortedItems[0];
                         IOrderedEnumerable<DataRow> q = null;
-                        if (firstItem.SortDirection == SortDirection.Ascending)
+                        if (firstItem.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                         {
                             q = filteredRows
                                 .OrderBy(x => _gridControl.InternalCellValueHelper.GetCellValue(x, firstItem.Column), GenericObjectComparer.Default);
@@ -99,7 +99,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                             // The loop item is copied to a local so each ThenBy lambda captures
                             // its own sort item.
                             DataColumnSortingItem sortedItem = SortingInfo.SortedItems[i];
-                            if (sortedItem.SortDirection == SortDirection.Ascending)
+                            if (sortedItem.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                             {
                                 q = q.ThenBy(x => _gridControl.InternalCellValueHelper.GetCellValue(x, sortedItem.Column), GenericObjectComparer.Default);
                             }
