@@ -464,6 +464,12 @@ namespace BelneLia.TorroRex.GridControls
             // leaves empty, except where noted below.
             _cellDatas[column] = dataCell;
 
+            // A null cell is kept as a cleared entry and takes no column defaults.
+            if (dataCell == null)
+            {
+                return;
+            }
+
             // Read-only propagates one way only: a read-only column forces the cell read-only, but
             // a writable column never clears the cell's own flag.
             if (column.IsReadOnly)
@@ -547,7 +553,7 @@ namespace BelneLia.TorroRex.GridControls
                 return;
             }
 
-            foreach (DataColumn key in _cellDatas.Keys)
+            foreach (DataColumn key in _cellDatas.Keys.ToList())
             {
                 // We want to reuse the existing cells.
                 IDataCell existedCell = _cellDatas[key];
