@@ -35,6 +35,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
         public void PrepareColumnSpanInfomation(bool hasColumnSpanHeaderSetting)
         {
             _columnSpanGroups = null;
+            _slaverToLeaders = null;
             this.HasColumnSpan = false;
 
             if (!hasColumnSpanHeaderSetting)

@@ -512,7 +512,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
         /// </summary>
         public bool IsMouseOnSelectionArea(MouseEventArgs e)
         {
-            if (GridControlHelper.GetAncestor<DataColumnHeaderControl>(e.OriginalSource as DependencyObject) != null)
+            if (GridControlHelper.GetAncestor<DataColumnHeaderControl>(e.OriginalSource as DependencyObject, _headerControl) != null)
             {
                 return true;
             }
