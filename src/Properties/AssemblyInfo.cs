@@ -1,0 +1,3 @@
+using System.Windows;
+
+[assembly: System.Windows.ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
