@@ -99,6 +99,12 @@ namespace BelneLia.TorroRex.GridControls.Internal
             selection.UnlockSelectionChanged(true);
 
             _mouseDownPosition = e.GetPosition(_control);
+            if (gc.AllowRowReorder)
+            {
+                // A drag may leave the header before it is long enough to start.
+                _control.CaptureMouse();
+            }
+
             e.Handled = true;
         }
 
@@ -124,6 +130,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
             _mouseDownPosition = null;
             _selectOnlyOnRelease = false;
+            _control.ReleaseMouseCapture();
 
             List<DataRow> rows = gc.InternalSelectionHelper.IsRowSelected(row) ? gc.SelectedRows.ToList() : new List<DataRow> { row };
             DragDrop.DoDragDrop(_control, new DataObject(DraggedRowsFormat, rows), DragDropEffects.Move);
@@ -144,6 +151,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
             _selectOnlyOnRelease = false;
             _mouseDownPosition = null;
+            _control.ReleaseMouseCapture();
         }
 
         /// <summary>
