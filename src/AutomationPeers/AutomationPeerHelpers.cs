@@ -60,22 +60,6 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
         }
 
         /// <summary>
-        /// Gets the text a cell shows: its value as a string, or the text for a missing value.
-        /// </summary>
-        /// <param name="cell">The cell, or null.</param>
-        /// <returns>The display text, never null.</returns>
-        internal static string GetDisplayText(IDataCell cell)
-        {
-            if (cell == null)
-            {
-                return string.Empty;
-            }
-
-            string text = cell.HasValue ? cell.ValueAsString : cell.NoValueDisplayText;
-            return text ?? string.Empty;
-        }
-
-        /// <summary>
         /// Sets a cell's value from text the way a drop onto the cell does: read-only cells and text
         /// the cell cannot parse are rejected with the exceptions UI Automation expects.
         /// </summary>

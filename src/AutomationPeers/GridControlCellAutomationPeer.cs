@@ -117,7 +117,7 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
             string name = base.GetNameCore();
             if (string.IsNullOrEmpty(name))
             {
-                name = AutomationPeerHelpers.GetDisplayText(this.OwningCell.Cell);
+                name = Internal.GridControlCellHelper.GetDisplayText(this.OwningCell.Cell);
             }
 
             return name;

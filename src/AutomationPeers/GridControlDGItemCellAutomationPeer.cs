@@ -324,7 +324,7 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
             IDataCell cell = this.DataCell;
             if (cell != null)
             {
-                return AutomationPeerHelpers.GetDisplayText(cell);
+                return Internal.GridControlCellHelper.GetDisplayText(cell);
             }
 
             AutomationPeer cellPeer = this.OwningCellPeer;

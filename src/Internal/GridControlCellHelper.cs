@@ -173,6 +173,20 @@ namespace BelneLia.TorroRex.GridControls.Internal
             }
         }
 
+        /// <summary>
+        /// Gets the text a data cell shows: its value as a string, or its no-value text when it
+        /// holds no value. Never null.
+        /// </summary>
+        public static string GetDisplayText(IDataCell cell)
+        {
+            if (cell == null)
+            {
+                return string.Empty;
+            }
+
+            return (cell.HasValue ? cell.ValueAsString : cell.NoValueDisplayText) ?? string.Empty;
+        }
+
         private static void OnCellSelectionChanged(object sender, RoutedEventArgs e)
         {
             ((GridControlCell)sender).InvalidateVisual();
@@ -189,8 +203,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 return null;
             }
 
-            string text = data.HasValue ? data.ValueAsString : data.NoValueDisplayText;
-            if (string.IsNullOrEmpty(text))
+            string text = GetDisplayText(data);
+            if (text.Length == 0)
             {
                 return null;
             }

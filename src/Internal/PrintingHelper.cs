@@ -333,7 +333,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 return new CellData(string.Empty, TextAlignment.Left);
             }
 
-            string text = cell.HasValue ? cell.ValueAsString : cell.NoValueDisplayText;
+            string text = GridControlCellHelper.GetDisplayText(cell);
             TextAlignment alignment = TextAlignment.Left;
             if (cell.ContentHorizontalAlignment == HorizontalAlignment.Right)
             {
@@ -344,7 +344,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 alignment = TextAlignment.Center;
             }
 
-            return new CellData(text ?? string.Empty, alignment);
+            return new CellData(text, alignment);
         }
 
         #endregion
