@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
+using BelneLia.TorroRex.GridControls.Layouts;
 
 namespace BelneLia.TorroRex.GridControls.Example
 {
@@ -19,7 +21,10 @@ namespace BelneLia.TorroRex.GridControls.Example
     /// </summary>
     internal static class Program
     {
-        private static string _savedLayout;
+        /// <summary>
+        /// The layout last saved from each grid; a layout fits only the grid it was saved from.
+        /// </summary>
+        private static readonly Dictionary<GridControl, string> _savedLayouts = new Dictionary<GridControl, string>();
 
         [STAThread]
         private static void Main()
@@ -42,8 +47,8 @@ namespace BelneLia.TorroRex.GridControls.Example
             BindingOperations.SetBinding(panel, GridControlPanel.ZoomFactorProperty, new Binding("Value") { Source = zoom });
 
             var toolBar = new ToolBar();
-            toolBar.Items.Add(CreateButton("Save layout", panel, grid => _savedLayout = grid.SaveLayoutSettings(true)));
-            toolBar.Items.Add(CreateButton("Load layout", panel, grid => grid.LoadLayoutSettings(_savedLayout)));
+            toolBar.Items.Add(CreateButton("Save layout", panel, grid => _savedLayouts[grid] = grid.SaveLayoutSettings(true)));
+            toolBar.Items.Add(CreateButton("Load layout", panel, LoadLayout));
             toolBar.Items.Add(CreateButton("Print", panel, Print));
             toolBar.Items.Add(new Label { Content = "Zoom" });
             toolBar.Items.Add(zoom);
@@ -78,6 +83,28 @@ namespace BelneLia.TorroRex.GridControls.Example
                 }
             };
             return button;
+        }
+
+        /// <summary>
+        /// Loads the layout last saved from the grid, if any. The library refuses a layout that
+        /// does not fit the grid with a LayoutSerializationException, whose message is shown.
+        /// </summary>
+        private static void LoadLayout(GridControl grid)
+        {
+            string layout;
+            if (!_savedLayouts.TryGetValue(grid, out layout))
+            {
+                return;
+            }
+
+            try
+            {
+                grid.LoadLayoutSettings(layout);
+            }
+            catch (LayoutSerializationException ex)
+            {
+                MessageBox.Show(ex.Message, "Load layout");
+            }
         }
 
         /// <summary>

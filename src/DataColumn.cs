@@ -343,6 +343,16 @@ namespace BelneLia.TorroRex.GridControls
         }
 
         /// <summary>
+        /// Returns the header text. A column header's content is its DataColumn, and WPF's header
+        /// automation peers name a header by its content's text.
+        /// </summary>
+        /// <returns>The header text.</returns>
+        public override string ToString()
+        {
+            return this.Header;
+        }
+
+        /// <summary>
         /// Passes <see cref="Visibility"/> on to the grid column and tells the data table.
         /// </summary>
         public void ApplyVisibilityChange()

@@ -1139,7 +1139,9 @@ namespace BelneLia.TorroRex.GridControls
         /// <summary>
         /// This runs in the preview (tunnelling) phase, so the grid answers CanExecute for Copy,
         /// Paste and Cut and marks it handled before the inner DataGrid's own command bindings are
-        /// asked. Delete and Undo are not answered here and follow normal routing.
+        /// asked. Delete is answered the same way while keyboard focus is on a grid element, since
+        /// the DataGrid's own answer (it deletes no rows) would swallow the Delete key. Undo is not
+        /// answered here and follows normal routing.
         /// </summary>
         private void CommandManager_PreviewCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
@@ -1156,6 +1158,11 @@ namespace BelneLia.TorroRex.GridControls
             else if (e.Command == ApplicationCommands.Cut)
             {
                 e.CanExecute = CanCutData();
+                e.Handled = true;
+            }
+            else if (e.Command == ApplicationCommands.Delete && IsGridElement(Keyboard.FocusedElement))
+            {
+                e.CanExecute = true;
                 e.Handled = true;
             }
         }
@@ -2164,6 +2171,7 @@ namespace BelneLia.TorroRex.GridControls
         {
             // Layer1: Update DataGrid's CurrentCell
             // Layer2: Update IDataCellInternal's IsCurrent
+            // Layer3: Update CurrentDataRow, the row of the current cell
 
             if (this.DataGrid != null && !newValue.IsEmpty)
             {
@@ -2195,6 +2203,8 @@ namespace BelneLia.TorroRex.GridControls
                 {
                     newDataCell.IsCurrent = true;
                 }
+
+                this.CurrentDataRow = newValue.Row;
             }
         }
 

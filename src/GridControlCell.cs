@@ -446,6 +446,21 @@ namespace BelneLia.TorroRex.GridControls
                     {
                         editTarget.GetBindingExpression(ValueEditor.ValueProperty).UpdateSource();
                     }
+
+                    // The text and number editors write their value when they lose the focus,
+                    // which an editor that still holds it loses only after its template (and with
+                    // it the binding) is gone: an edit not yet written is written here.
+                    var textTarget = this.GetTemplateChild(PART_FocusSite) as TextBox;
+                    if (textTarget != null && textTarget.GetBindingExpression(TextBox.TextProperty).IsDirty)
+                    {
+                        textTarget.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+                    }
+
+                    var numberTarget = this.GetTemplateChild(PART_FocusSite) as NumberInputBox;
+                    if (numberTarget != null && numberTarget.IsKeyboardFocusWithin)
+                    {
+                        numberTarget.UpdateTextProperty();
+                    }
                 }
 
                 if (editModeEnding != null)

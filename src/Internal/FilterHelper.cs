@@ -228,7 +228,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
         {
             // The Blanks operand matches a null or empty-string value only. filterOperand must not
             // be null.
-            if (string.IsNullOrEmpty(cellValue as string) && filterOperand.Equals(Resources.GridControl_ColumnFilter_Blanks))
+            if ((cellValue == null || string.Empty.Equals(cellValue)) && filterOperand.Equals(Resources.GridControl_ColumnFilter_Blanks))
             {
                 return true;
             }

@@ -174,8 +174,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
         }
 
         /// <summary>
-        /// Gets the text a data cell shows: its value as a string, or its no-value text when it
-        /// holds no value. Never null.
+        /// Gets the text a data cell shows: its ValueAsString, which is already the no-value text
+        /// when it holds no value and has passed through DataTable.FixCellDisplayText. Never null.
         /// </summary>
         public static string GetDisplayText(IDataCell cell)
         {
@@ -184,7 +184,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 return string.Empty;
             }
 
-            return (cell.HasValue ? cell.ValueAsString : cell.NoValueDisplayText) ?? string.Empty;
+            return cell.ValueAsString ?? string.Empty;
         }
 
         private static void OnCellSelectionChanged(object sender, RoutedEventArgs e)

@@ -458,6 +458,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 case Key.Down:
                 case Key.Snapshot:
                 case Key.Insert:
+                case Key.Delete:
                 case Key.F1:
                 case Key.F3:
                 case Key.F4:

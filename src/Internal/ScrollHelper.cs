@@ -54,9 +54,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
         }
 
         /// <summary>
-        /// Applies the grid's scroll bar visibilities and deferred scrolling to the scroll viewer,
-        /// and starts reporting its scrolling. Runs again once the DataGrid is loaded when its
-        /// template is not applied yet.
+        /// Applies the grid's deferred scrolling to the scroll viewer, and starts reporting its
+        /// scrolling. Runs again once the DataGrid is loaded when its template is not applied yet.
+        /// The scroll bar visibilities are not set here: the scroll viewer takes them from the
+        /// DataGrid, which takes them from the grid's template.
         /// </summary>
         public void InitializeScrollBars()
         {
@@ -74,8 +75,6 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 return;
             }
 
-            scrollViewer.HorizontalScrollBarVisibility = _gc.HorizontalScrollBarVisibility;
-            scrollViewer.VerticalScrollBarVisibility = _gc.VerticalScrollBarVisibility;
             // WPF defers the thumb dragging of both scroll bars together.
             scrollViewer.IsDeferredScrollingEnabled = _gc.IsHorizontalScrollDeferred || _gc.IsVerticalScrollDeferred;
 
