@@ -346,10 +346,10 @@ namespace BelneLia.TorroRex.GridControls
         /// Returns the header text. A column header's content is its DataColumn, and WPF's header
         /// automation peers name a header by its content's text.
         /// </summary>
-        /// <returns>The header text.</returns>
+        /// <returns>The header text, or an empty string when there is none.</returns>
         public override string ToString()
         {
-            return this.Header;
+            return this.Header ?? string.Empty;
         }
 
         /// <summary>
