@@ -418,6 +418,12 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
                 return item.GetPattern(patternInterface);
             }
 
+            // A row without a container is virtualized; this peer realizes it.
+            if (patternInterface == PatternInterface.VirtualizedItem)
+            {
+                return this;
+            }
+
             ThrowElementNotAvailableException();
             return null;
         }
@@ -512,8 +518,9 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
                 return item.IsOffscreen();
             }
 
+            // A row without a container is virtualized, so it is not on screen.
             ThrowElementNotAvailableException();
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -579,13 +586,15 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
             {
                 FrameworkElement element = dataGrid.ItemContainerGenerator.ContainerFromItem(Item) as FrameworkElement;
 
-                // When containers are generated but this item has none, for example because it is
-                // virtualized, nothing is scrolled.
                 if (element != null)
                 {
                     element.BringIntoView();
                     return;
                 }
+
+                // When containers are generated but this item has none, because it is
+                // virtualized, the grid scrolls to the item, which generates its row.
+                dataGrid.ScrollIntoView(Item);
             }
             else
             {
@@ -606,6 +615,10 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
             if (element != null)
             {
                 element.BringIntoView();
+            }
+            else
+            {
+                dataGrid.ScrollIntoView(Item);
             }
 
         }

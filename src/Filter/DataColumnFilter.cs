@@ -143,7 +143,7 @@ namespace BelneLia.TorroRex.GridControls.Filter
 
             GridControlColumn targetGridColumn = this.Column.TargetGridColumn;
 
-            if (targetGridColumn == null || targetGridColumn.GridControlOwner == null)
+            if (targetGridColumn == null)
                 return;
 
             GridControl gridControl = targetGridColumn.GridControlOwner;
@@ -157,8 +157,8 @@ namespace BelneLia.TorroRex.GridControls.Filter
             // refresh.
             gridControl.DataSource.OrderFilterOperand(this.Column, this.SelectedOperand);
             gridControl.DataSource.OnFilteringChanged();
-            // Cached operand lists are reset after filtering, because the remaining values may
-            // have changed.
+            // Cached operand lists are reset after filtering, so each one is built again on its
+            // next use.
             gridControl.ResetAvailableOperands();
         }
 

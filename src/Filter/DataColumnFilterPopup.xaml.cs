@@ -94,7 +94,7 @@ namespace BelneLia.TorroRex.GridControls.Filter
 
                     // Notifies only when the result differs from the state when the popup opened,
                     // either a different operand or an operator other than Equal.
-                    bool shouldNotifyFilterChange = !string.Equals(this._oldSelectedOperand, this.SelectedFilterItem)
+                    bool shouldNotifyFilterChange = !string.Equals(this._oldSelectedOperand, this.Column.Filter.SelectedOperand)
                         || this._oldSelectedOperator != DataColumnFilterOperator.Equal;
                     this.Column.Filter.FreeFilterChangeNotification(shouldNotifyFilterChange);
                 }

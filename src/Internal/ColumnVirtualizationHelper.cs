@@ -464,6 +464,9 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 // The first batch runs at once, so the visible columns appear before the first
                 // background pass.
                 StepLoad(MinInitializedColumns);
+                // Span bookkeeping reads only the data columns, so it is prepared once for the
+                // whole load, as the regular path does.
+                _gc.InternalHeaderColumnSpanHelper.PrepareColumnSpanInfomation(_gc.DataSource.Columns.Any(x => x.HeaderColumnSpan > 1));
             }
 
             private void StepLoad(int steps)
@@ -490,6 +493,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     _totalCount = 0;
                     _loadedCount = 0;
                     _gc.DataGrid.Columns.Clear();
+                    TimingDebugger.EndTimingBlock();
                     return;
                 }
 

@@ -244,9 +244,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
             if (gc.AllowRecordFiltering)
             {
-                // Unlike the other groups, this separator is added even when the menu is still
-                // empty.
-                args.DefaultContextMenu.Items.Add(new System.Windows.Controls.Separator());
+                if (args.DefaultContextMenu.Items.Count > 0)
+                {
+                    args.DefaultContextMenu.Items.Add(new System.Windows.Controls.Separator());
+                }
+
                 args.DefaultContextMenu.Items.Add(new System.Windows.Controls.MenuItem
                 {
                     Header = (gc.FilterHeaderVisibility == Visibility.Visible)

@@ -73,9 +73,9 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     _gc.DataSource.EnsureAllRowsData();
 
                     result = new List<string>();
-                    // The scan reads the grid's current ItemsSource, so it sees only the rows now
-                    // shown, not every source row.
-                    var rows = _gc.DataGrid.ItemsSource as IEnumerable<DataRow>;
+                    // The scan reads every source row, so values hidden by an active filter can
+                    // still be chosen.
+                    var rows = _gc.DataSource.Rows;
                     foreach (var row in rows)
                     {
                         var cell = row[column];

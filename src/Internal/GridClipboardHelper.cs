@@ -211,8 +211,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
 				}
 				var gridControl = start.Row.DataTable.GridControl;
 				// Pasting starts at the first selected cell. Rows advance by table index and
-				// columns by display index; hidden gaps in DisplayIndex stop colindex from
-				// advancing for that text.
+				// columns by display index; the text for a display index that no column holds
+				// is skipped.
 				int rowOffset = start.Row.DataTable.Rows.IndexOf(start.Row);
 
 				int i = 0;
@@ -238,8 +238,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
 									targetRow[targetColumn].Parse(cellText);
 								}
 							}
-							++colindex;
 						}
+						++colindex;
 					}
 					++i;
 				}
@@ -511,7 +511,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 			// there gets index -1 and sorts first.
 			if (table.GridControl != null)
 			{
-				List<DataRow> boundRows = table.GridControl.BoundRows.ToList();
+				List<DataRow> boundRows = table.GridControl.BoundRows == null ? new List<DataRow>() : table.GridControl.BoundRows.ToList();
 				return rows.OrderBy(x => boundRows.IndexOf(x)).ToList();
 			}
 			return rows.OrderBy(x => table.Rows.IndexOf(x)).ToList();

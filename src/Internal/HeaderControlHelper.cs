@@ -50,8 +50,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     double pixelsPerDip = VisualTreeHelper.GetDpi(control).PixelsPerDip;
 
                     var formattedText = new FormattedText(text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface(control.FontFamily, control.FontStyle, control.FontWeight, control.FontStretch), control.FontSize, control.Foreground, pixelsPerDip);
-                    // Text is centred across the full width, and the wrap width is reduced to
-                    // leave space at the edges.
+                    // Text is centred across the full width: the wrap width leaves 2 pixels at
+                    // each edge, and the text starts after the left one.
                     formattedText.MaxTextWidth = Math.Max(0, control.ActualWidth - 4);
                     formattedText.TextAlignment = TextAlignment.Center;
 
@@ -73,7 +73,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                             break;
                     }
 
-                    var origin = new Point(0, y);
+                    var origin = new Point(2, y);
                     dc.DrawText(formattedText, origin);
                 }
             }

@@ -252,8 +252,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
                             return MoveToCell(gc, currentRow, currentColumn);
                         }
 
+                        // The cell just tested may be missing, so the step starts from its row
+                        // and column.
+                        var basedCell = new DataGridCellInfo(currentRow, currentColumn);
                         currentColumn = GetGridColumn(gc, currentColumn, farward: true, allowRecycle: true);
-                        currentRow = GetNextNavigationRow(gc, new DataGridCellInfo(dataCell.Row, dataCell.Column.TargetGridColumn), currentColumn, forward: true, allowRecycle: allowRecycle);
+                        currentRow = GetNextNavigationRow(gc, basedCell, currentColumn, forward: true, allowRecycle: allowRecycle);
                     }
 
                     return false;
@@ -278,8 +281,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
                             return MoveToCell(gc, currentRow, currentColumn);
                         }
 
+                        // The cell just tested may be missing, so the step starts from its row
+                        // and column.
+                        var basedCell = new DataGridCellInfo(currentRow, currentColumn);
                         currentColumn = GetGridColumn(gc, currentColumn, farward: false, allowRecycle: true);
-                        currentRow = GetNextNavigationRow(gc, new DataGridCellInfo(dataCell.Row, dataCell.Column.TargetGridColumn), currentColumn, forward: false, allowRecycle: allowRecycle);
+                        currentRow = GetNextNavigationRow(gc, basedCell, currentColumn, forward: false, allowRecycle: allowRecycle);
                     }
 
                     return false;
@@ -372,7 +378,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 for (int i = diColumn + 1; i < colCount; ++i)
                 {
                     var column = gc.DataGrid.ColumnFromDisplayIndex(i);
-                    if (column.Visibility == Visibility.Visible && i < gc.DataSource.Columns.Count && gc.DataSource.Columns[i].IsReadOnly == false)
+                    if (column.Visibility == Visibility.Visible && (column as GridControlColumn).DataColumn.IsReadOnly == false)
                     {
                         return column;
                     }

@@ -263,7 +263,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     }
                     else
                     {
-                        column.Width = default(DataGridLength);
+                        column.Width = unitColumnLength;
                     }
                 }
             }
