@@ -592,6 +592,9 @@ namespace BelneLia.TorroRex.GridControls
                             // which keeps the object already in use. A different ValueType
                             // replaces the cell instead.
                             CopyCellData(newCell, existedCell);
+                            // The copy also takes the new cell's read-only flag and mask, so the
+                            // column defaults are applied again, as for a replaced cell.
+                            InternalSetData(key, existedCell);
                             // Value, mask and other display inputs may have changed, so the cached
                             // display text is invalidated.
                             existedCell.InvalidateDisplayText();
@@ -722,8 +725,8 @@ namespace BelneLia.TorroRex.GridControls
 
         private static IDataCell CreateCellDataInternal(object value, Type valueType, IEnumerable itemsSource)
         {
-            // With no value, only the valueType hint decides. Bool, int and double? give typed
-            // empty cells. Any other hint, including typeof(double), gives an empty text cell.
+            // With no value, only the valueType hint decides. Bool, int, double and double? give
+            // typed empty cells. Any other hint gives an empty text cell.
             if (value == null)
             {
                 //Here we can't decide whether it is string, so we use valueType to give a hint.
@@ -736,7 +739,7 @@ namespace BelneLia.TorroRex.GridControls
                 {
                     return new DataCellInteger();
                 }
-                if (valueType == DoubleType)
+                if (valueType == DoubleType || valueType == Double)
                 {
                     return new DataCellDouble();
                 }

@@ -24,7 +24,7 @@ namespace BelneLia.TorroRex.GridControls
         /// Columns can be set only by this class and its subclasses. Reset replaces it with an
         /// empty collection.
         /// </summary>
-        private static readonly DependencyPropertyKey ColumnsPropertyKey = DependencyProperty.RegisterReadOnly("Columns", typeof(ReadOnlyCollection<DataColumn>), typeof(DataTable), new PropertyMetadata());
+        private static readonly DependencyPropertyKey ColumnsPropertyKey = DependencyProperty.RegisterReadOnly("Columns", typeof(ReadOnlyCollection<DataColumn>), typeof(DataTable), new PropertyMetadata((d, e) => ((DataTable)d)._fakeRowsForHorizontalScrollBar = null));
 
         /// <summary>
         /// Identifies the <see cref="Columns"/> dependency property.
@@ -39,7 +39,8 @@ namespace BelneLia.TorroRex.GridControls
         public static readonly DependencyProperty RowsProperty = RowsPropertyKey.DependencyProperty;
 
         /// <summary>
-        /// Created on first use and kept for the table's lifetime.
+        /// Created on first use, and dropped when Columns is replaced so that it is built again for
+        /// the new columns.
         /// </summary>
         private IEnumerable<DataRow> _fakeRowsForHorizontalScrollBar;
 

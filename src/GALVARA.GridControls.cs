@@ -624,10 +624,14 @@ namespace BelneLia.TorroRex.GridControls
             RaiseEvent(args);
 
             // Handlers may replace NewTitle. The grid ends up with args.NewTitle unless a handler
-            // cancels, in which case the title stays as it was when the event was raised.
+            // cancels, in which case it gets its old title back.
             if (!args.Cancel)
             {
                 GridControl.Title = args.NewTitle;
+            }
+            else
+            {
+                GridControl.Title = args.OldTitle;
             }
         }
 
@@ -761,11 +765,10 @@ namespace BelneLia.TorroRex.GridControls
         private static void AddNewGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             GridControlPanel GridControlPanel = sender as GridControlPanel;
-            // Add is enabled only while some grid is active, even though adding does not use the
-            // active grid. Each CanExecute query also raises CommandExecuting, so handlers can
-            // disable the command by setting Cancel.
-            e.CanExecute = GridControlPanel.ActiveGridControl != null
-                && GridControlPanel.OnCommandExecuting(AddNewGridCommand);
+            // Adding does not use the active grid, so Add is enabled with no grid at all. Each
+            // CanExecute query also raises CommandExecuting, so handlers can disable the command
+            // by setting Cancel.
+            e.CanExecute = GridControlPanel.OnCommandExecuting(AddNewGridCommand);
         }
 
         private static void CloneCurrentGridCommand_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -812,7 +815,7 @@ namespace BelneLia.TorroRex.GridControls
         private static void RenameCurrentGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             GridControlPanel GridControlPanel = sender as GridControlPanel;
-            // Rename, like the other commands, is enabled only while a grid is active, because its
+            // Rename, like Clone and Remove, is enabled only while a grid is active, because its
             // Executed handler reads ActiveGridControl without a null check.
             e.CanExecute = GridControlPanel.ActiveGridControl != null
                 && GridControlPanel.OnCommandExecuting(RenameCurrentGridCommand);

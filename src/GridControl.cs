@@ -1263,7 +1263,9 @@ namespace BelneLia.TorroRex.GridControls
                         }
                         catch (Exception eex)
                         {
-
+                            // A failed paste is not reported as done: the error goes on to the
+                            // caller, and neither Handled nor the completed event follows.
+                            throw;
                         }
                         pastingArgs.Handled = true;
                     }
@@ -1883,7 +1885,7 @@ namespace BelneLia.TorroRex.GridControls
 
             // Rows that are not among the bound rows, such as rows hidden by a filter, are
             // ignored.
-            if (this.DataGrid != null && this.BoundRows.Contains(row))
+            if (this.DataGrid != null && this.BoundRows != null && this.BoundRows.Contains(row))
             {
                 this.DataGrid.ScrollIntoView(row);
             }
@@ -2569,7 +2571,7 @@ namespace BelneLia.TorroRex.GridControls
             {
                 // Column clearing touches only bound rows, so rows hidden by a filter keep their
                 // values.
-                foreach (var row in this.BoundRows)
+                foreach (var row in this.BoundRows ?? Enumerable.Empty<DataRow>())
                 {
                     if (!row[column].IsReadOnly)
                     {

@@ -55,7 +55,8 @@ namespace BelneLia.TorroRex.GridControls
                     }
                     else
                     {
-                        Width = new DataGridLength();
+                        // As in the constructor, the column then takes the grid's column width.
+                        ClearValue(WidthProperty);
                     }
                 }
             }

@@ -100,9 +100,7 @@ namespace BelneLia.TorroRex.GridControls
                 }
                 else
                 {
-                    // Returning null assigns no custom template for a plain text header without a
-                    // filter.
-                    return null;  //Default TextColumnHeaderTemplate
+                    return TextColumnHeaderTemplate;
                 }
             }
         }

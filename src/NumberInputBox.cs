@@ -155,7 +155,9 @@ namespace BelneLia.TorroRex.GridControls
             }
             else
             {
-                _templatedTextBox.Text = Text;
+                // Binding again puts Text back through the display converter and keeps the box
+                // bound, where setting its Text would replace the binding.
+                UpdateDisplayTextBinding();
             }
         }
 

@@ -75,7 +75,7 @@ namespace BelneLia.TorroRex.GridControls.EventArgs
             get
             {
                 if (this._sourceGrid == null)
-                    this._sourceGrid = GridControlHelper.GetAncestor<DataGrid>(this.OriginalEventArgs.OriginalSource as DependencyObject, this.GridControl);
+                    this._sourceGrid = GridControlHelper.GetAncestor<DataGrid>((this.OriginalEventArgs != null ? this.OriginalEventArgs.OriginalSource : this._sourceCell) as DependencyObject, this.GridControl);
                 return this._sourceGrid;
             }
         }
@@ -99,7 +99,7 @@ namespace BelneLia.TorroRex.GridControls.EventArgs
 
         /// <summary>
         /// This overload fixes the source to a known cell. It leaves OriginalEventArgs null, so
-        /// SourceGrid must not be read for such instances.
+        /// SourceGrid is looked up from the cell.
         /// </summary>
         public DefaultContextMenuEventArgs(GridControl gridControl, ContextMenu defaultContextMenu, DataGridCell gridCell, RoutedEvent routedEvent, object source)
             : base(routedEvent, source)
