@@ -143,7 +143,7 @@ namespace BelneLia.TorroRex.GridControls.Filter
 
             GridControlColumn targetGridColumn = this.Column.TargetGridColumn;
 
-            if (targetGridColumn == null)
+            if (targetGridColumn == null || targetGridColumn.GridControlOwner == null)
                 return;
 
             GridControl gridControl = targetGridColumn.GridControlOwner;
