@@ -176,7 +176,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                         FilterSelectedOperand = operand
                     };
 
-                    if (displayIndex != index && displayIndex != 9999999)
+                    if (displayIndex != index && displayIndex != DataColumnLayout.UnsetDisplayIndex)
                     {
                         columnLayout.DisplayIndex = displayIndex;
                     }
@@ -220,7 +220,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 var column = FindColumnByIndex(columnLayout.Index);
                 if (column != null)
                 {
-                    if (columnLayout.DisplayIndex != 9999999)
+                    if (columnLayout.DisplayIndex != DataColumnLayout.UnsetDisplayIndex)
                     {
                         column.DisplayIndex = columnLayout.DisplayIndex;
                     }

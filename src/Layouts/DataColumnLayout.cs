@@ -12,7 +12,7 @@ namespace BelneLia.TorroRex.GridControls.Layouts
         /// <summary>
         /// The <see cref="DisplayIndex"/> of a layout whose column keeps its display position.
         /// </summary>
-        private const int UnsetDisplayIndex = 9999999;
+        internal const int UnsetDisplayIndex = 9999999;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DataColumnLayout"/> class with an unset
