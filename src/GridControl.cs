@@ -1213,19 +1213,19 @@ namespace BelneLia.TorroRex.GridControls
                     // The paste target area is taken once from the current selection and reused
                     // for both the pasting and the completed event args, so a selection change
                     // made by a handler does not move the target.
-                    var sinfo = PasteTargetAreaInfo.GetSelectionInfo(this);
+                    var selection = PasteTargetAreaInfo.GetSelectionInfo(this);
                     GridControlPastingEventArgs pastingArgs =
                         new GridControlPastingEventArgs(textlines, this, DataPastingEvent);
-                    pastingArgs.StartRowIndex = sinfo.StartRowIndex;
-                    pastingArgs.StartColumnIndex = sinfo.StartColumnIndex;
-                    pastingArgs.SelectedRowsCount = sinfo.SelectedRowsCount;
-                    pastingArgs.SelectedColumnsCount = sinfo.SelectedColumnsCount;
+                    pastingArgs.StartRowIndex = selection.StartRowIndex;
+                    pastingArgs.StartColumnIndex = selection.StartColumnIndex;
+                    pastingArgs.SelectedRowsCount = selection.SelectedRowsCount;
+                    pastingArgs.SelectedColumnsCount = selection.SelectedColumnsCount;
                     try
                     {
                         // An exception thrown by a DataPasting handler does not stop the paste.
                         this.OnDataPasting(pastingArgs);
                     }
-                    catch (Exception eex) { }
+                    catch (Exception) { }
 
 
                     // The paste uses pastingArgs.PastingData, so handlers can replace the
@@ -1234,10 +1234,10 @@ namespace BelneLia.TorroRex.GridControls
                     PasteTargetAreaInfo paste = new PasteTargetAreaInfo()
                     {
                         ClipboardTexts = pastingArgs.PastingData,
-                        StartRowIndex = sinfo.StartRowIndex,
-                        StartColumnIndex = sinfo.StartColumnIndex,
-                        SelectedRowsCount = sinfo.SelectedRowsCount,
-                        SelectedColumnsCount = sinfo.SelectedColumnsCount
+                        StartRowIndex = selection.StartRowIndex,
+                        StartColumnIndex = selection.StartColumnIndex,
+                        SelectedRowsCount = selection.SelectedRowsCount,
+                        SelectedColumnsCount = selection.SelectedColumnsCount
                     };
 
                     // A cancelled paste does no work and leaves the command unhandled, so it keeps
@@ -1261,7 +1261,7 @@ namespace BelneLia.TorroRex.GridControls
                                 }
                             }
                         }
-                        catch (Exception eex)
+                        catch (Exception)
                         {
                             // A failed paste is not reported as done: the error goes on to the
                             // caller, and neither Handled nor the completed event follows.
@@ -1271,15 +1271,15 @@ namespace BelneLia.TorroRex.GridControls
                     }
                     // Raise paste completed event to outside subscribers.
                     GridControlPasteCompletedEventArgs pasteCompletedArgs = new GridControlPasteCompletedEventArgs(textlines, this, DataPasteCompleteEvent);
-                    pasteCompletedArgs.StartRowIndex = sinfo.StartRowIndex;
-                    pasteCompletedArgs.StartColumnIndex = sinfo.StartColumnIndex;
-                    pasteCompletedArgs.SelectedRowsCount = sinfo.SelectedRowsCount;
-                    pasteCompletedArgs.SelectedColumnsCount = sinfo.SelectedColumnsCount;
+                    pasteCompletedArgs.StartRowIndex = selection.StartRowIndex;
+                    pasteCompletedArgs.StartColumnIndex = selection.StartColumnIndex;
+                    pasteCompletedArgs.SelectedRowsCount = selection.SelectedRowsCount;
+                    pasteCompletedArgs.SelectedColumnsCount = selection.SelectedColumnsCount;
                     try
                     {
                         this.OnDataPasteCompleted(pasteCompletedArgs);
                     }
-                    catch (Exception eex) { }
+                    catch (Exception) { }
 
 
                     e.Handled = pastingArgs.Handled;
@@ -1316,10 +1316,10 @@ namespace BelneLia.TorroRex.GridControls
         /// </summary>
         private static Boolean IsGridElement(IInputElement element)
         {
-            bool flag = element is GridControlCell ||
+            bool isGridElement = element is GridControlCell ||
                 element is DataColumnHeaderControl ||
                 element is DataRowHeaderControl;
-            if (!flag)
+            if (!isGridElement)
             {
                 DependencyObject columnHeaderControl =
                     GetParentByType(element as DependencyObject, typeof(DataColumnHeaderControl));
@@ -1328,10 +1328,10 @@ namespace BelneLia.TorroRex.GridControls
                 if ((columnHeaderControl == null) && (rowHeaderControl == null) &&
                     (GetParentByType(element as DependencyObject, typeof(GridControl)) != null))
                 {
-                    flag = true;
+                    isGridElement = true;
                 }
             }
-            return flag;
+            return isGridElement;
         }
 
 
@@ -1839,10 +1839,10 @@ namespace BelneLia.TorroRex.GridControls
             if (this.DataGrid != null && this.DataSource != null &&
                 displayIndex >= 0 && displayIndex < this.DataSource.Columns.Count)
             {
-                GridControlColumn grdcColumn = this.DataGrid.ColumnFromDisplayIndex(displayIndex) as GridControlColumn;
-                if (grdcColumn != null)
+                GridControlColumn gridColumn = this.DataGrid.ColumnFromDisplayIndex(displayIndex) as GridControlColumn;
+                if (gridColumn != null)
                 {
-                    return grdcColumn.DataColumn;
+                    return gridColumn.DataColumn;
                 }
             }
 
@@ -2428,18 +2428,18 @@ namespace BelneLia.TorroRex.GridControls
         protected virtual bool CanPasteData()
         {
             var textlines = GridClipboardHelper.GetPlainTextsFromClipboard();
-            var ct = PasteTargetAreaInfo.GetSelectionInfo(this);
-            if (ct == null)
+            var selection = PasteTargetAreaInfo.GetSelectionInfo(this);
+            if (selection == null)
                 return false;
 
 
             GridControlCanPasteEventArgs args = new GridControlCanPasteEventArgs(textlines, this, CanPasteCheckingEvent)
             {
                 CanPaste = true,
-                StartRowIndex = ct.StartRowIndex,
-                StartColumnIndex = ct.StartColumnIndex,
-                SelectedColumnsCount = ct.SelectedColumnsCount,
-                SelectedRowsCount = ct.SelectedRowsCount,
+                StartRowIndex = selection.StartRowIndex,
+                StartColumnIndex = selection.StartColumnIndex,
+                SelectedColumnsCount = selection.SelectedColumnsCount,
+                SelectedRowsCount = selection.SelectedRowsCount,
             };
 
             OnCanPasteChecking(args);
@@ -2759,9 +2759,9 @@ namespace BelneLia.TorroRex.GridControls
         {
             GridControl grid = sender as GridControl;
             // Opens the column chooser as a modal dialog owned by the grid's window.
-            ColumnChooserWindow cd = new ColumnChooserWindow(grid.DataSource);
-            cd.Owner = Window.GetWindow(grid);
-            cd.ShowDialog();
+            ColumnChooserWindow columnChooser = new ColumnChooserWindow(grid.DataSource);
+            columnChooser.Owner = Window.GetWindow(grid);
+            columnChooser.ShowDialog();
         }
 
         private static void DisplayColumnChooserCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)

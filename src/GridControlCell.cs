@@ -386,28 +386,28 @@ namespace BelneLia.TorroRex.GridControls
                             editTarget.Focus();
                         }
 
-                        var spreadFocusTarget = editTarget as XamMaskedEditor;
-                        if (spreadFocusTarget != null)
+                        var maskedEditor = editTarget as XamMaskedEditor;
+                        if (maskedEditor != null)
                         {
-                            spreadFocusTarget.SelectAll();
+                            maskedEditor.SelectAll();
                         }
 
-                        var deepFocusTarget = editTarget as System.Windows.Controls.TextBox;
+                        var textBox = editTarget as System.Windows.Controls.TextBox;
 
-                        if (deepFocusTarget != null)
+                        if (textBox != null)
                         {
-                            deepFocusTarget.Focus();
-                            deepFocusTarget.SelectAll();
+                            textBox.Focus();
+                            textBox.SelectAll();
                         }
                         else
                         {
-                            var amendFocusTarget = Infragistics.Windows.Utilities.GetDescendantFromType(this,
-                                                                                                        typeof(System.Windows.Controls.TextBox),
-                                                                                                        true) as System.Windows.Controls.TextBox;
-                            if (amendFocusTarget != null)
+                            var descendantTextBox = Infragistics.Windows.Utilities.GetDescendantFromType(this,
+                                                                                                         typeof(System.Windows.Controls.TextBox),
+                                                                                                         true) as System.Windows.Controls.TextBox;
+                            if (descendantTextBox != null)
                             {
-                                amendFocusTarget.Focus();
-                                amendFocusTarget.SelectAll();
+                                descendantTextBox.Focus();
+                                descendantTextBox.SelectAll();
                             }
                         }
                     };
@@ -938,7 +938,7 @@ namespace BelneLia.TorroRex.GridControls
             /// <summary>
             /// 保存是否触发标志。
             /// </summary>
-            private bool _stackedTag;
+            private bool _isValueSaved;
 
             #region 构造函数
             /// <summary>
@@ -974,9 +974,9 @@ namespace BelneLia.TorroRex.GridControls
                     return;
                 }
 
-                if (!this._stackedTag)
+                if (!this._isValueSaved)
                 {
-                    this._stackedTag = true;
+                    this._isValueSaved = true;
                     this._valueBeforeReport = this.OwnerCell.Cell.Value;
                 }
             }
@@ -986,9 +986,9 @@ namespace BelneLia.TorroRex.GridControls
             /// </summary>
             public void OnLeavingEditMode()
             {
-                if (this._stackedTag)
+                if (this._isValueSaved)
                 {
-                    this._stackedTag = false;
+                    this._isValueSaved = false;
                     this.TryReportValueChanged();
                 }
             }

@@ -110,10 +110,10 @@ namespace BelneLia.TorroRex.GridControls
 
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
-            var rdgCell = cell as GridControlCell;
-            if (rdgCell != null)
+            var gridCell = cell as GridControlCell;
+            if (gridCell != null)
             {
-                rdgCell.SetBinding(GridControlCell.CellProperty, Binding);
+                gridCell.SetBinding(GridControlCell.CellProperty, Binding);
             }
 
             return null;

@@ -689,9 +689,9 @@ namespace BelneLia.TorroRex.GridControls
         {
             if (ChildGridControlGenerator != null)
             {
-                GridControl GridControl = ChildGridControlGenerator();
-                GridControl.Title = title;
-                return GridControl;
+                GridControl gridControl = ChildGridControlGenerator();
+                gridControl.Title = title;
+                return gridControl;
             }
 
             return new GridControl()
@@ -706,8 +706,8 @@ namespace BelneLia.TorroRex.GridControls
         /// </summary>
         private static void OnActiveGridControlPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GridControlPanel GridControlPanel = d as GridControlPanel;
-            GridControlPanel.OnActiveGridControlChanged(
+            GridControlPanel panel = d as GridControlPanel;
+            panel.OnActiveGridControlChanged(
                 (GridControl)e.OldValue,
                 (GridControl)e.NewValue);
         }
@@ -724,13 +724,13 @@ namespace BelneLia.TorroRex.GridControls
         {
             if (e.NewItems != null)
             {
-                foreach (GridControl GridControl in e.NewItems)
+                foreach (GridControl gridControl in e.NewItems)
                 {
                     // Every added grid follows the panel's single ZoomFactor one way. Setting
                     // ZoomFactor locally on a grid replaces this binding for that grid. A Reset
                     // notification, such as one raised by Clear, has no NewItems, so nothing is
                     // bound in that case.
-                    GridControl.SetBinding(
+                    gridControl.SetBinding(
                         GridControl.ZoomFactorProperty,
                         new Binding()
                         {
@@ -745,101 +745,101 @@ namespace BelneLia.TorroRex.GridControls
 
         private static void AddNewGridCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
+            GridControlPanel panel = sender as GridControlPanel;
             // A null or empty name from the provider aborts the command with no change and no
             // event. That is how a provider declines.
-            string name = GridControlPanel.ResolvedNameProvider.GenerateNewNameForAdding();
+            string name = panel.ResolvedNameProvider.GenerateNewNameForAdding();
             if (!String.IsNullOrEmpty(name))
             {
-                GridControl GridControl = GridControlPanel.CreateChildGridControl(name);
+                GridControl gridControl = panel.CreateChildGridControl(name);
                 // The grid goes into the collection before it is made active, so the zoom binding
                 // is in place and ActiveGridControlChanged reports a grid the panel already holds.
                 // The added notification comes last.
-                GridControlPanel.GridControls.Add(GridControl);
-                GridControlPanel.ActiveGridControl = GridControl;
+                panel.GridControls.Add(gridControl);
+                panel.ActiveGridControl = gridControl;
 
-                GridControlPanel.OnGridControlAddedManually(GridControl);
+                panel.OnGridControlAddedManually(gridControl);
             }
         }
 
         private static void AddNewGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
+            GridControlPanel panel = sender as GridControlPanel;
             // Adding does not use the active grid, so Add is enabled with no grid at all. Each
             // CanExecute query also raises CommandExecuting, so handlers can disable the command
             // by setting Cancel.
-            e.CanExecute = GridControlPanel.OnCommandExecuting(AddNewGridCommand);
+            e.CanExecute = panel.OnCommandExecuting(AddNewGridCommand);
         }
 
         private static void CloneCurrentGridCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
-            GridControl clonedGridControl = GridControlPanel.ActiveGridControl;
+            GridControlPanel panel = sender as GridControlPanel;
+            GridControl basedGridControl = panel.ActiveGridControl;
             // The original is captured before the new grid becomes active, because the cloned
             // event needs both grids.
-            string name = GridControlPanel.ResolvedNameProvider.GenereteNewNameForCloning(clonedGridControl.Title);
+            string name = panel.ResolvedNameProvider.GenereteNewNameForCloning(basedGridControl.Title);
             if (!String.IsNullOrEmpty(name))
             {
                 // The clone is a newly generated grid that only gets the derived title. Nothing
                 // else is copied here; GridControlCloned handlers receive both grids.
-                GridControl GridControl = GridControlPanel.CreateChildGridControl(name);
-                GridControlPanel.GridControls.Add(GridControl);
-                GridControlPanel.ActiveGridControl = GridControl;
+                GridControl clonedGridControl = panel.CreateChildGridControl(name);
+                panel.GridControls.Add(clonedGridControl);
+                panel.ActiveGridControl = clonedGridControl;
 
-                GridControlPanel.OnGridControlCloned(clonedGridControl, GridControl);
+                panel.OnGridControlCloned(basedGridControl, clonedGridControl);
             }
         }
 
         private static void CloneCurrentGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
-            e.CanExecute = GridControlPanel.ActiveGridControl != null
-                && GridControlPanel.OnCommandExecuting(CloneCurrentGridCommand);
+            GridControlPanel panel = sender as GridControlPanel;
+            e.CanExecute = panel.ActiveGridControl != null
+                && panel.OnCommandExecuting(CloneCurrentGridCommand);
         }
 
         private static void RenameCurrentGridCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
-            GridControl GridControl = GridControlPanel.ActiveGridControl;
+            GridControlPanel panel = sender as GridControlPanel;
+            GridControl gridControl = panel.ActiveGridControl;
             // The old title is saved before the provider is consulted, so the renamed event
             // carries the pre-rename value.
-            string oldtitle = GridControl.Title;
-            string name = GridControlPanel.ResolvedNameProvider.GenerateNewNameForRenaming(GridControl.Title);
+            string oldtitle = gridControl.Title;
+            string name = panel.ResolvedNameProvider.GenerateNewNameForRenaming(gridControl.Title);
             if (!String.IsNullOrEmpty(name))
             {
-                GridControl.Title = name;
-                GridControlPanel.OnGridControlRenamed(oldtitle, name, GridControl);
+                gridControl.Title = name;
+                panel.OnGridControlRenamed(oldtitle, name, gridControl);
             }
         }
 
         private static void RenameCurrentGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
+            GridControlPanel panel = sender as GridControlPanel;
             // Rename, like Clone and Remove, is enabled only while a grid is active, because its
             // Executed handler reads ActiveGridControl without a null check.
-            e.CanExecute = GridControlPanel.ActiveGridControl != null
-                && GridControlPanel.OnCommandExecuting(RenameCurrentGridCommand);
+            e.CanExecute = panel.ActiveGridControl != null
+                && panel.OnCommandExecuting(RenameCurrentGridCommand);
         }
 
         private static void RemoveCurrentGridCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
-            GridControl GridControl = GridControlPanel.ActiveGridControl;
+            GridControlPanel panel = sender as GridControlPanel;
+            GridControl gridControl = panel.ActiveGridControl;
 
             // Removal happens only if no GridControlRemovingManually handler cancels. The removed
             // event follows the collection change.
-            if (GridControlPanel.OnGridControlRemoving(GridControl))
+            if (panel.OnGridControlRemoving(gridControl))
             {
-                GridControlPanel.GridControls.Remove(GridControl);
-                GridControlPanel.OnGridControlRemovedManually(GridControl);
+                panel.GridControls.Remove(gridControl);
+                panel.OnGridControlRemovedManually(gridControl);
             }
         }
 
         private static void RemoveCurrentGridCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            GridControlPanel GridControlPanel = sender as GridControlPanel;
-            e.CanExecute = GridControlPanel.ActiveGridControl != null
-                && GridControlPanel.OnCommandExecuting(RemoveCurrentGridCommand);
+            GridControlPanel panel = sender as GridControlPanel;
+            e.CanExecute = panel.ActiveGridControl != null
+                && panel.OnCommandExecuting(RemoveCurrentGridCommand);
         }
 
         #endregion // Command handling

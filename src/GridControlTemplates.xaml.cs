@@ -121,20 +121,20 @@ namespace BelneLia.TorroRex.GridControls
             return false;
         }
 
-        private ControlTemplate FindDataTemplate(string key)
+        private ControlTemplate FindControlTemplate(string key)
         {
             // Null when the key is missing or the resource is not a ControlTemplate.
             return this[key] as ControlTemplate;
         }
 
-        public static readonly ControlTemplate TextColumnHeaderTemplate = Default.FindDataTemplate("textColumnHeaderTemplate");
-        public static readonly ControlTemplate ComboColumnHeaderTemplate = Default.FindDataTemplate("comboColumnHeaderTemplate");
-        public static readonly ControlTemplate GenericColumnHeaderTemplate = Default.FindDataTemplate("genericColumnHeaderTemplate");
-        public static readonly ControlTemplate TextColumnHeaderTemplateWithFilter = Default.FindDataTemplate("textColumnHeaderTemplateWithFilter");
-        public static readonly ControlTemplate ComboColumnHeaderTemplateWithFilter = Default.FindDataTemplate("comboColumnHeaderTemplateWithFilter");
-        public static readonly ControlTemplate GenericColumnHeaderTemplateWithFilter = Default.FindDataTemplate("genericColumnHeaderTemplateWithFilter");
-        public static readonly ControlTemplate TextColumnHeaderTemplateForColumnSpan = Default.FindDataTemplate("textColumnHeaderTemplateForColumnSpan");
-        public static readonly ControlTemplate ComboColumnHeaderTemplateForColumnSpan = Default.FindDataTemplate("comboColumnHeaderTemplateForColumnSpan");
-        public static readonly ControlTemplate GenericColumnHeaderTemplateForColumnSpan = Default.FindDataTemplate("genericColumnHeaderTemplateForColumnSpan");
+        public static readonly ControlTemplate TextColumnHeaderTemplate = Default.FindControlTemplate("textColumnHeaderTemplate");
+        public static readonly ControlTemplate ComboColumnHeaderTemplate = Default.FindControlTemplate("comboColumnHeaderTemplate");
+        public static readonly ControlTemplate GenericColumnHeaderTemplate = Default.FindControlTemplate("genericColumnHeaderTemplate");
+        public static readonly ControlTemplate TextColumnHeaderTemplateWithFilter = Default.FindControlTemplate("textColumnHeaderTemplateWithFilter");
+        public static readonly ControlTemplate ComboColumnHeaderTemplateWithFilter = Default.FindControlTemplate("comboColumnHeaderTemplateWithFilter");
+        public static readonly ControlTemplate GenericColumnHeaderTemplateWithFilter = Default.FindControlTemplate("genericColumnHeaderTemplateWithFilter");
+        public static readonly ControlTemplate TextColumnHeaderTemplateForColumnSpan = Default.FindControlTemplate("textColumnHeaderTemplateForColumnSpan");
+        public static readonly ControlTemplate ComboColumnHeaderTemplateForColumnSpan = Default.FindControlTemplate("comboColumnHeaderTemplateForColumnSpan");
+        public static readonly ControlTemplate GenericColumnHeaderTemplateForColumnSpan = Default.FindControlTemplate("genericColumnHeaderTemplateForColumnSpan");
     }
 }

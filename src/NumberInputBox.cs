@@ -328,15 +328,15 @@ namespace BelneLia.TorroRex.GridControls
                 // tab or line break at position 0 is not cut.
                 if (!string.IsNullOrWhiteSpace(str))
                 {
-                    int num = str.IndexOf('\t');
-                    if (num > 0)
+                    int tabPosition = str.IndexOf('\t');
+                    if (tabPosition > 0)
                     {
-                        str = str.Substring(0, num);
+                        str = str.Substring(0, tabPosition);
                     }
-                    int num2 = str.IndexOf(Environment.NewLine);
-                    if (num2 > 0)
+                    int newLinePosition = str.IndexOf(Environment.NewLine);
+                    if (newLinePosition > 0)
                     {
-                        str = str.Substring(0, num2);
+                        str = str.Substring(0, newLinePosition);
                     }
                     if (!string.IsNullOrWhiteSpace(str))
                     {

@@ -255,8 +255,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
             double widthAfter = 0.0;
             DataColumn firstColumn = null;
             DataColumn lastColumn = null;
-            DataColumn visibleFirstColumn = null;
-            DataColumn visibleLastColumn = null;
+            DataColumn leftPlaceholderColumn = null;
+            DataColumn rightPlaceholderColumn = null;
             
             var exposedColumns = new List<DataColumn>();
             bool existsFrozenColumn = false;
@@ -321,17 +321,17 @@ namespace BelneLia.TorroRex.GridControls.Internal
                         widthBefore += columnWidth;
                     }
 
-                    visibleFirstColumn = dataColumn;
+                    leftPlaceholderColumn = dataColumn;
                 }
                 else if (currentWidth < rightExposed)
                 {
                     // The left placeholder is added only when the first exposed column is reached,
                     // so it comes before the exposed ones in display order.
-                    if (!continusExposedStarted && visibleFirstColumn != null)
+                    if (!continusExposedStarted && leftPlaceholderColumn != null)
                     {
-                        if (!exposedColumns.Contains(visibleFirstColumn))
+                        if (!exposedColumns.Contains(leftPlaceholderColumn))
                         {
-                            exposedColumns.Add(visibleFirstColumn);
+                            exposedColumns.Add(leftPlaceholderColumn);
                         }
                     }
 
@@ -344,12 +344,12 @@ namespace BelneLia.TorroRex.GridControls.Internal
                 {
                     // Only the first column past the exposed range is kept, as the right
                     // placeholder.
-                    if (visibleLastColumn == null)
+                    if (rightPlaceholderColumn == null)
                     {
-                        visibleLastColumn = dataColumn;
-                        if (!exposedColumns.Contains(visibleLastColumn))
+                        rightPlaceholderColumn = dataColumn;
+                        if (!exposedColumns.Contains(rightPlaceholderColumn))
                         {
-                            exposedColumns.Add(visibleLastColumn);
+                            exposedColumns.Add(rightPlaceholderColumn);
                         }
                     }
 
@@ -363,10 +363,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
             }
 
             //remove columns that no longer exposed
-            var columnsToRemove = _gc.DataGrid.Columns.ToList();
+            var currentColumns = _gc.DataGrid.Columns.ToList();
             // A snapshot list is used because removing from Columns while looping over it would
             // break the enumeration.
-            foreach (GridControlColumn viewColumn in columnsToRemove)
+            foreach (GridControlColumn viewColumn in currentColumns)
             {
                 if (!exposedColumns.Contains(viewColumn.DataColumn))
                 {
@@ -397,14 +397,14 @@ namespace BelneLia.TorroRex.GridControls.Internal
             // been re-added.
             _gc.InternalFreezingHelper.Initialize();
 
-            if (widthBefore > 0.0 && visibleFirstColumn != null)
+            if (widthBefore > 0.0 && leftPlaceholderColumn != null)
             {
-                visibleFirstColumn.TargetGridColumn.VirtualizingWidth = widthBefore;
+                leftPlaceholderColumn.TargetGridColumn.VirtualizingWidth = widthBefore;
             }
 
-            if (widthAfter > 0.0 && visibleLastColumn != null)
+            if (widthAfter > 0.0 && rightPlaceholderColumn != null)
             {
-                visibleLastColumn.TargetGridColumn.VirtualizingWidth = widthAfter;
+                rightPlaceholderColumn.TargetGridColumn.VirtualizingWidth = widthAfter;
             }
         }
 

@@ -118,26 +118,26 @@ namespace BelneLia.TorroRex.GridControls.Internal
 			{
 				if (item.RowIndex < gc.DataSource.Rows.Count && item.ColumnIndex < gc.DataSource.Columns.Count)
 				{
-					var DataRow = gc.DataSource.Rows[item.RowIndex];
-					var DataColumn = gc.DataSource.Columns[item.ColumnIndex];
-					var DataCellInfo = new DataCellInfo(DataRow, DataColumn);
+					var targetRow = gc.DataSource.Rows[item.RowIndex];
+					var targetColumn = gc.DataSource.Columns[item.ColumnIndex];
+					var targetCell = new DataCellInfo(targetRow, targetColumn);
 
-					if (CanPasteToCell(DataCellInfo, item.Text))
+					if (CanPasteToCell(targetCell, item.Text))
 					{
 						// The validity check uses the cell rebuilt from current row and column
 						// indexes, but TryCellPaste still receives item.CellInfo.Data from the
 						// converted target.
 						if (gc.TryCellPaste(item.CellInfo.Data, item.Text, (i / pasteInfo.SelectedColumnsCount), (i % pasteInfo.SelectedColumnsCount)))
 						{
-							var originalValue = DataCellInfo.Data.Value;
-							DataCellInfo.Data.Parse(item.Text);
+							var originalValue = targetCell.Data.Value;
+							targetCell.Data.Parse(item.Text);
 
 							// When parsing stores a value equal to the old one, no change is
 							// raised, so the display text is invalidated explicitly to replace
 							// text the user may see as edited.
-							if (Object.Equals(originalValue, DataCellInfo.Data.Value))
+							if (Object.Equals(originalValue, targetCell.Data.Value))
 							{
-								DataCellInfo.Data.InvalidateDisplayText();
+								targetCell.Data.InvalidateDisplayText();
 							}
 						}
 					}
@@ -158,10 +158,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
 			{
 				if (item.RowIndex < gc.DataSource.Rows.Count && item.ColumnIndex < gc.DataSource.Columns.Count)
 				{
-					var DataRow = gc.DataSource.Rows[item.RowIndex];
-					var DataColumn = gc.DataSource.Columns[item.ColumnIndex];
-					var DataCellInfo = new DataCellInfo(DataRow, DataColumn);
-					gc.SelectCell(DataCellInfo);
+					var targetRow = gc.DataSource.Rows[item.RowIndex];
+					var targetColumn = gc.DataSource.Columns[item.ColumnIndex];
+					var targetCell = new DataCellInfo(targetRow, targetColumn);
+					gc.SelectCell(targetCell);
 				}
 			}
 			gc.InternalSelectionHelper.UnlockSelectionChanged(true);
@@ -199,8 +199,8 @@ namespace BelneLia.TorroRex.GridControls.Internal
 				throw new ArgumentNullException("selectedCells");
 			}
 
-			IList<IList<string>> strs = GetPlainTextsFromClipboard();
-			if (strs.Count > 0)
+			IList<IList<string>> clipboardRows = GetPlainTextsFromClipboard();
+			if (clipboardRows.Count > 0)
 			{
 				if (selectedCells.Count() <= 0) return;
 				var start = selectedCells.First();
@@ -216,7 +216,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 				int rowOffset = start.Row.DataTable.Rows.IndexOf(start.Row);
 
 				int i = 0;
-				foreach (IList<string> rowData in strs)
+				foreach (IList<string> rowData in clipboardRows)
 				{
 					int colindex = 0;
 					// Clipboard rows beyond the end of the table are discarded, not added as new

@@ -271,10 +271,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
         /// </summary>
         private void SelectColumnsBetween(DataColumn fromColumn, DataColumn toColumn)
         {
-            int index1 = fromColumn.TargetGridColumn.DisplayIndex;
-            int index2 = toColumn.TargetGridColumn.DisplayIndex;
-            int start = Math.Min(index1, index2);
-            int end = Math.Max(index1, index2);
+            int fromIndex = fromColumn.TargetGridColumn.DisplayIndex;
+            int toIndex = toColumn.TargetGridColumn.DisplayIndex;
+            int start = Math.Min(fromIndex, toIndex);
+            int end = Math.Max(fromIndex, toIndex);
 
             GridControlOwner.InternalSelectionHelper.DeselectAll();
             foreach (var column in GridControlOwner.DataSource.Columns)

@@ -330,7 +330,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
         private static DataRow GetRow(GridControl gc, DataRow basedRow, bool farward, bool allowRecycle)
         {
             DataRow firstRow = null;
-            DataRow previewRow = null;
+            DataRow previousRow = null;
 
             var visibleRows = gc.DataGrid.ItemsSource.OfType<DataRow>().Where(x => x.Visibility == Visibility.Visible);
             foreach (var row in visibleRows)
@@ -342,9 +342,9 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
                 if (!farward && row == basedRow)
                 {
-                    if (previewRow != null)
+                    if (previousRow != null)
                     {
-                        return previewRow;
+                        return previousRow;
                     }
                     else if (allowRecycle)
                     {
@@ -352,15 +352,15 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     }
                 }
 
-                if (farward && previewRow == basedRow)
+                if (farward && previousRow == basedRow)
                 {
                     return row;
                 }
 
-                previewRow = row;
+                previousRow = row;
             }
 
-            if (farward && previewRow == basedRow && allowRecycle)
+            if (farward && previousRow == basedRow && allowRecycle)
             {
                 return firstRow;
             }
@@ -370,12 +370,12 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
         private static DataGridColumn GetGridColumn(GridControl gc, DataGridColumn gridColumn, bool farward, bool allowRecycle)
         {
-            int diColumn = gridColumn.DisplayIndex;
+            int displayIndex = gridColumn.DisplayIndex;
             int colCount = gc.DataGrid.Columns.Count;
 
             if (farward)
             {
-                for (int i = diColumn + 1; i < colCount; ++i)
+                for (int i = displayIndex + 1; i < colCount; ++i)
                 {
                     var column = gc.DataGrid.ColumnFromDisplayIndex(i);
                     if (column.Visibility == Visibility.Visible && (column as GridControlColumn).DataColumn.IsReadOnly == false)
@@ -386,7 +386,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
                 if (allowRecycle)
                 {
-                    for (int i = 0; i < diColumn; ++i)
+                    for (int i = 0; i < displayIndex; ++i)
                     {
                         var column = gc.DataGrid.ColumnFromDisplayIndex(i);
                         if (column.Visibility == Visibility.Visible)
@@ -400,7 +400,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
             }
             else
             {
-                for (int i = diColumn - 1; i >= 0; --i)
+                for (int i = displayIndex - 1; i >= 0; --i)
                 {
                     var column = gc.DataGrid.ColumnFromDisplayIndex(i);
                     if (column.Visibility == Visibility.Visible)
@@ -411,7 +411,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
 
                 if (allowRecycle)
                 {
-                    for (int i = colCount - 1; i > diColumn; --i)
+                    for (int i = colCount - 1; i > displayIndex; --i)
                     {
                         var column = gc.DataGrid.ColumnFromDisplayIndex(i);
                         if (column.Visibility == Visibility.Visible)

@@ -130,11 +130,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     var query = SelectedCells
                         .Select(x => new
                         {
-                            w = rows.IndexOf(x.Row) * columns.Count + x.Column.DisplayIndex,
-                            x = x
+                            Key = rows.IndexOf(x.Row) * columns.Count + x.Column.DisplayIndex,
+                            Cell = x
                         })
-                        .OrderBy(c => c.w)
-                        .Select(c => c.x);
+                        .OrderBy(c => c.Key)
+                        .Select(c => c.Cell);
 
                     foreach (var item in query)
                     {
@@ -203,11 +203,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     var query = TotalSelectedCells
                         .Select(x => new
                         {
-                            w = rows.IndexOf(x.Row) * columns.Count + x.Column.DisplayIndex,
-                            x = x
+                            Key = rows.IndexOf(x.Row) * columns.Count + x.Column.DisplayIndex,
+                            Cell = x
                         })
-                        .OrderBy(c => c.w)
-                        .Select(c => c.x);
+                        .OrderBy(c => c.Key)
+                        .Select(c => c.Cell);
                     foreach (DataCellInfo item in query)
                     {
                         yield return item;
@@ -497,11 +497,11 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     if (cellInfo.Item != null && cellInfo.Column != null)
                     {
                         (cellInfo.Item as DataRow).HasSelection = true;
-                        DataColumn gcc = (cellInfo.Column as GridControlColumn).DataColumn;
+                        DataColumn dataColumn = (cellInfo.Column as GridControlColumn).DataColumn;
                         // A selected cell marks its whole spanned header group, so grouped headers
                         // highlight together.
-                        var calCuellumns = GetColumnsInSameGroup(gcc);
-                        foreach (var item in calCuellumns)
+                        var groupColumns = GetColumnsInSameGroup(dataColumn);
+                        foreach (var item in groupColumns)
                         {
                             item.HasSelection = true;
                         }

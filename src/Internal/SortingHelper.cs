@@ -82,15 +82,15 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     else
                     {
                         DataColumnSortingItem firstItem = SortingInfo.SortedItems[0];
-                        IOrderedEnumerable<DataRow> q = null;
+                        IOrderedEnumerable<DataRow> sortedRows = null;
                         if (firstItem.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                         {
-                            q = filteredRows
+                            sortedRows = filteredRows
                                 .OrderBy(x => _gridControl.InternalCellValueHelper.GetCellValue(x, firstItem.Column), GenericObjectComparer.Default);
                         }
                         else
                         {
-                            q = filteredRows
+                            sortedRows = filteredRows
                                 .OrderByDescending(x => _gridControl.InternalCellValueHelper.GetCellValue(x, firstItem.Column), GenericObjectComparer.Default);
                         }
 
@@ -101,15 +101,15 @@ namespace BelneLia.TorroRex.GridControls.Internal
                             DataColumnSortingItem sortedItem = SortingInfo.SortedItems[i];
                             if (sortedItem.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                             {
-                                q = q.ThenBy(x => _gridControl.InternalCellValueHelper.GetCellValue(x, sortedItem.Column), GenericObjectComparer.Default);
+                                sortedRows = sortedRows.ThenBy(x => _gridControl.InternalCellValueHelper.GetCellValue(x, sortedItem.Column), GenericObjectComparer.Default);
                             }
                             else
                             {
-                                q = q.ThenByDescending(x => _gridControl.InternalCellValueHelper.GetCellValue(x, sortedItem.Column), GenericObjectComparer.Default);
+                                sortedRows = sortedRows.ThenByDescending(x => _gridControl.InternalCellValueHelper.GetCellValue(x, sortedItem.Column), GenericObjectComparer.Default);
                             }
                         }
 
-                        List<DataRow> list = q.ToList();
+                        List<DataRow> list = sortedRows.ToList();
                         if (newlyAdded != null)
                         {
                             list.Add(newlyAdded);
