@@ -138,8 +138,7 @@ namespace BelneLia.TorroRex.GridControls
         /// </summary>
         public static bool AreClose(double x, double y)
         {
-            double num = Math.Abs(x - y);
-            return num < 1;
+            return Math.Abs(x - y) < 1;
         }
     }
 }

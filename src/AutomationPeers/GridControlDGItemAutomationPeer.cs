@@ -116,10 +116,7 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
             DataGrid dataGrid = (_dataGridPeer.Owner as DataGrid);
 
             // Null whenever the row is virtualized or not yet generated.
-            UIElement container =
-                dataGrid.ItemContainerGenerator.ContainerFromItem(Item) as UIElement;
-
-            return container;
+            return dataGrid.ItemContainerGenerator.ContainerFromItem(Item) as UIElement;
         }
 
 

@@ -111,8 +111,7 @@ namespace BelneLia.TorroRex.GridControls.AutomationPeers
         /// </summary>
         internal Rect CalculateVisibleBoundingRect()
         {
-            Rect ret = Rect.Empty;
-            ret = new Rect(Owner.RenderSize);
+            Rect ret = new Rect(Owner.RenderSize);
 
             // Stops early once the rectangle is empty or has zero height or width, because further
             // clipping cannot enlarge it.

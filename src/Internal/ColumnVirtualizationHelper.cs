@@ -133,7 +133,6 @@ namespace BelneLia.TorroRex.GridControls.Internal
             int totalColumns = _gc.DataSource.Columns.Count;
             var defaultWidth = _gc.DataGrid.ColumnWidth.DisplayValue;
             double widthBehindLastColumn = 0.0;
-            int maxInitializedColumns = MinInitializedColumns;
 
             for (int i = 0; i < totalColumns; i++)
             {
@@ -144,7 +143,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     existsHeaderColumnSpans = true;
                 }
 
-                if (i < maxInitializedColumns)
+                if (i < MinInitializedColumns)
                 {
                     _gc.DataGrid.Columns.Add(new GridControlColumn(_gc, dataColumn));
                 }

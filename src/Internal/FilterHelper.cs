@@ -75,8 +75,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
                     result = new List<string>();
                     // The scan reads every source row, so values hidden by an active filter can
                     // still be chosen.
-                    var rows = _gc.DataSource.Rows;
-                    foreach (var row in rows)
+                    foreach (var row in _gc.DataSource.Rows)
                     {
                         var cell = row[column];
                         if (cell != null)

@@ -274,12 +274,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
 			List<DataColumn> includedColumns = GetOrderedIncludedColumns(table, selectedRows, selectedColumns, selectedCells);
 			List<DataRow> includedRows = GetOrderedIncludedRows(table, selectedRows, selectedColumns, selectedCells);
 
-			bool includeHeaderLocal = includeHeader;
-
 			StringBuilder sb = new StringBuilder();
 
 			#region header
-			if (includeHeaderLocal)
+			if (includeHeader)
 			{
 				AppendColumnHeaders(sb, includedColumns, columnHeaderTextFunc, columnPrefixes);
 			}
@@ -364,12 +362,10 @@ namespace BelneLia.TorroRex.GridControls.Internal
 			List<DataColumn> includedColumns = GetOrderedIncludedColumns(table, selectedRows, selectedColumns, selectedCells);
 			List<DataRow> includedRows = GetOrderedIncludedRows(table, selectedRows, selectedColumns, selectedCells);
 
-			bool includeHeaderLocal = includeHeader;
-
 			StringBuilder sb = new StringBuilder();
 
 			#region header
-			if (includeHeaderLocal)
+			if (includeHeader)
 			{
 				AppendColumnHeaders(sb, includedColumns, columnHeaderTextFunc, columnPrefixes);
 			}
