@@ -15,7 +15,7 @@ namespace BelneLia.TorroRex.GridControls.Internal
     internal class HeaderControlDragAndDropHelper
     {
         /// <summary>
-        /// Not read anywhere in the shown code; the edge strip and the filter icon's right inset
+        /// Not read anywhere; the edge strip and the filter icon's right inset
         /// both use SplitterDraggingMinimumLength.
         /// </summary>
         private const double GridLineThumbWidth = 4.0;
